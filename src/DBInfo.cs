@@ -1,0 +1,9 @@
+namespace PELTAVIK.COM.ArsenalDB
+{
+    /// <summary>
+    /// The DB that a Command runs on.
+    /// </summary>
+    public class DBInfo
+    {
+    }
+}
