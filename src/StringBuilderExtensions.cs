@@ -51,6 +51,7 @@ namespace PELTAVIK.COM.ArsenalDB
 		public static StringBuilder SubString(this StringBuilder input, int index, int length = -1)
 		{
 			StringBuilder resultStr = new StringBuilder();
+			if (length < 0) length = input.Length - index;
 
 			if (index + length - 1 >= input.Length || index < 0)
 			{
