@@ -23,7 +23,7 @@ namespace PELTAVIK.COM.ArsenalDB
 				str = string.Empty;
 			}
 
-			for (int i = 0; i < sb.Length; i++)
+			for (int i = 0; i <= sb.Length; i++)
 			{
 				int j = 0;
 				while (j < str.Length && i + j < sb.Length && sb[i + j] == str[j])

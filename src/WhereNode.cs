@@ -113,7 +113,13 @@ namespace PELTAVIK.COM.ArsenalDB
                 case ExpressionType.MemberAccess:
                     if (((MemberExpression)i_be).Expression.NodeType == ExpressionType.Parameter)
                     {
-                        rWhereNode = new WhereNodeEx() { MemberName = ((MemberExpression)i_be).Member.Name };
+                        string sMemberName = ((MemberExpression)i_be).Member.Name;
+                        //a bare bool member is a condition by itself: member = true
+                        rWhereNode = new WhereNodeEx()
+                        {
+                            MemberName = sMemberName,
+                            WhereNode = i_be.Type == typeof(bool) ? new WhereNode(sMemberName, WhereNode.EColumnOperation.EOT_EQ, i_tType, true) : null
+                        };
                     }
                     else
                     {
@@ -169,6 +175,18 @@ namespace PELTAVIK.COM.ArsenalDB
 
                 string sColumnName = wneRight.MemberName ?? wneLeft.MemberName;
                 object ocColumnValue = wneRight.ValueObject ?? wneLeft.ValueObject;
+                if (wneLeft.MemberName == null)
+                {
+                    //value on the left: turn the operator so it reads column, operator, value
+                    eco = eco switch
+                    {
+                        WhereNode.EColumnOperation.EOT_LT => WhereNode.EColumnOperation.EOT_GT,
+                        WhereNode.EColumnOperation.EOT_LTEQ => WhereNode.EColumnOperation.EOT_GTEQ,
+                        WhereNode.EColumnOperation.EOT_GT => WhereNode.EColumnOperation.EOT_LT,
+                        WhereNode.EColumnOperation.EOT_GTEQ => WhereNode.EColumnOperation.EOT_LTEQ,
+                        _ => eco
+                    };
+                }
 
                 rWhereNode = new WhereNodeEx() { WhereNode = new WhereNode(sColumnName, eco, i_tType, ocColumnValue) };
             }

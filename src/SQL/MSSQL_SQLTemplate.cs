@@ -17,9 +17,13 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
 {
     public class MSSQL_SQLTemplate : ASQLTemplate
     {
-        private readonly string UNION_PATTERN = @"\(\((\s)*SELECT(.)*\)(\s)*(UNION((\s)+ALL)?)(\s)*\((\s)*SELECT(.)*\)";
+        /// <summary>
+        /// Text with its parentheses balanced, so a match ends at the parenthesis that closes it.
+        /// </summary>
+        private const string BALANCED_PATTERN = @"(?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!))";
+        private readonly string UNION_PATTERN = @"\(\((\s)*SELECT" + BALANCED_PATTERN + @"\)(\s)*(UNION((\s)+ALL)?)(\s)*\((\s)*SELECT" + BALANCED_PATTERN + @"\)" + BALANCED_PATTERN + @"\)";
         private readonly string UNIONSELECT_PATTERN = @"\((\s)*SELECT(.)*?\)(\s)*(UNION((\s)+ALL)?)(\s)*";
-        private const string NESTSELECT_PATTERN = @"\((\s)*SELECT(.)*\)";
+        private const string NESTSELECT_PATTERN = @"\((\s)*SELECT" + BALANCED_PATTERN + @"\)";
         private const string UNION_KEYWORD_PATTERN = @"(\s)*(UNION((\s)+ALL)?)(\s)*";
 
         public List<TSQLStatement> Statements { get; private set; }
@@ -431,7 +435,8 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
                     sCurrentSQL = sCurrentSQL.Replace(tp.Item2, strCurTableName);
                 }
             }
-            errMsg = handleSelectStatement(sCurrentSQL, out cmdRlt, dicNestCmd);
+            if (errMsg == null)
+                errMsg = handleSelectStatement(sCurrentSQL, out cmdRlt, dicNestCmd);
             o_siOutput = cmdRlt;
             return errMsg;
         }

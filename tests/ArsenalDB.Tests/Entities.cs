@@ -7,6 +7,7 @@ namespace Tests.SHOP
     {
         public int total { get; set; }
         public string region { get; set; }
+        public bool paid { get; set; }
     }
 
     public class Customers : EntityBase { }

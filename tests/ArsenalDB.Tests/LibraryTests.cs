@@ -49,6 +49,10 @@ namespace Tests
             Assert.Equal(("total", WhereNode.EColumnOperation.EOT_GT, typeof(Orders), (object)7), (wnGt.Column, wnGt.ColumnOperation, wnGt.TableType, wnGt.ColumnParameters[0]));
             Assert.Equal(WhereNode.ENodeOperation.ENO_OR, wnOr.NodeOperation);
             Assert.Equal(("region", WhereNode.EColumnOperation.EOT_EQ), (wnOr.ChildrenNodes[0].Column, wnOr.ChildrenNodes[0].ColumnOperation));
+
+            wn = WhereNode.GenNode<Orders>(f => f.paid && 3 < f.total);
+            Assert.Equal(("paid", WhereNode.EColumnOperation.EOT_EQ, (object)true), (wn.ChildrenNodes[0].Column, wn.ChildrenNodes[0].ColumnOperation, wn.ChildrenNodes[0].ColumnParameters[0]));
+            Assert.Equal(("total", WhereNode.EColumnOperation.EOT_GT), (wn.ChildrenNodes[1].Column, wn.ChildrenNodes[1].ColumnOperation));
         }
 
         [Fact]

@@ -51,14 +51,15 @@ namespace Tests
         [Fact]
         public void NestedSelectAndUnions_GiveNestTableCommand()
         {
-            Command cmd = translate("SELECT t.id FROM (SELECT o.id FROM SHOP.dbo.Orders o WHERE o.total > @min) t");
+            Command cmd = translate("SELECT t.id FROM (SELECT o.id FROM SHOP.dbo.Orders o WHERE o.total > @min) t WHERE (t.id = @a)");
             QueryJsonElement qje = cmd.Query.Blocks[0];
             Assert.Equal(("t", typeof(Orders).FullName), (qje.tablealias, qje.table));
             assertLeaf(qje.nestTableCommand.Query.Blocks[0].wherecols, "o", "total", WhereNode.EColumnOperation.EOT_GT, 100);
+            assertLeaf(qje.wherecols, "t", "id", WhereNode.EColumnOperation.EOT_EQ, 1);
 
             foreach (string sUnion in new[] { "UNION ALL", "UNION" })
             {
-                cmd = translate("SELECT u.id FROM ((SELECT o.id FROM SHOP.dbo.Orders o) " + sUnion + " (SELECT c.id FROM SHOP.dbo.Customers c)) u");
+                cmd = translate("SELECT u.id FROM ((SELECT o.id FROM SHOP.dbo.Orders o) " + sUnion + " (SELECT c.id FROM SHOP.dbo.Customers c)) u WHERE (u.id = @a)");
                 Command cmdUnion = cmd.Query.Blocks[0].nestTableCommand;
                 Assert.Equal(sUnion == "UNION" ? Command.EC_Type.ECT_UNION : Command.EC_Type.ECT_UNIONALL, cmdUnion.CmdType);
                 Assert.Equal("SHOP.Orders", cmdUnion.UnionCommands[0].Query.Blocks[0].table);
@@ -88,6 +89,8 @@ namespace Tests
             Assert.Equal("ERROR_NUM_SQL", new MSSQL_SQLTemplate("SELECT o.id FROM SHOP.dbo.Orders o; SELECT c.id FROM SHOP.dbo.Customers c", _parameters).GetCommand(out cmd));
             Assert.Equal("NO_SQL", new MSSQL_SQLTemplate("SELECT FROM WHERE", _parameters).GetCommand(out cmd));
             Assert.Equal("msg.blocks_miss", new MSSQL_SQLTemplate("SELECT @a", _parameters).GetCommand(out cmd));
+            Assert.Null(cmd);
+            Assert.Equal("msg.blocks_miss", new MSSQL_SQLTemplate("SELECT u.id FROM ((SELECT @a) UNION (SELECT c.id FROM SHOP.dbo.Customers c)) u", _parameters).GetCommand(out cmd));
             Assert.Null(cmd);
         }
 
