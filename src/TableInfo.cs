@@ -32,7 +32,7 @@ namespace PELTAVIK.COM.ArsenalDB
 			}
 		} 
 
-		public Type TableType => TargetTable as Type;
+		public Type TableType => TargetTable;
 
 		public Dictionary<string, object> DBMeta { get; set; }
 	}

@@ -370,7 +370,7 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
                 var matches_union = regex_unionOnlySelect.Matches(strSQLOnly);
                 var countMatch = matches_union.Count;
 
-                bool isUnionAll = new Regex(@"UNION(\s)+(ALL)", opt).IsMatch(strSQLOnly) ? true : false;
+                bool isUnionAll = new Regex(@"UNION(\s)+(ALL)", opt).IsMatch(strSQLOnly);
                 var EcUnionType = isUnionAll ? Command.EC_Type.ECT_UNIONALL : Command.EC_Type.ECT_UNION;
                 for (int j = countMatch- 1; j >= 0 && errMsg == null; j--)
                 {
