@@ -215,14 +215,14 @@ namespace PELTAVIK.COM.ArsenalDB
             init(i_qjeTarget, i_sColumnName, i_eco, i_t, i_po);
         }
 
-        public void RecursiveSelectAlias(string i_sAliag)
+        public void RecursiveSelectAlias(string i_sAlias)
         {
-            DefaultTableAlias = i_sAliag;
+            DefaultTableAlias = i_sAlias;
             if (ChildrenNodes != null)
             {
                 foreach (WhereNode wn in ChildrenNodes)
                 {
-                    wn.RecursiveSelectAlias(i_sAliag);
+                    wn.RecursiveSelectAlias(i_sAlias);
                 }
             }
         }

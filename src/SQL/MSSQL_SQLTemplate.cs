@@ -363,9 +363,9 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
             for (int i = union_Matches.Count - 1; i >= 0 && errMsg == null; i--)
             {
                 List<Command> listCmds = new List<Command>();
-                string matchvalveAll = union_Matches[i].Value;
+                string matchValueAll = union_Matches[i].Value;
                 var sTableName = string.Format(NUIONTABLE_FORMAT, i_nLevel, i);
-                string strSQLOnly = matchvalveAll.Substring(1, matchvalveAll.Length - 1 - 1);
+                string strSQLOnly = matchValueAll.Substring(1, matchValueAll.Length - 1 - 1);
                 Regex regex_unionOnlySelect = new Regex(UNIONSELECT_PATTERN, opt);
                 var matches_union = regex_unionOnlySelect.Matches(strSQLOnly);
                 var countMatch = matches_union.Count;
@@ -412,7 +412,7 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
             var matches = regex_nestSelect.Matches(sCurrentSQL);
             var nCount = matches.Count;
 
-            List<Tuple<int, string, Command>> listIntCmdThird = new List<Tuple<int, string, Command>>();
+            List<Tuple<int, string, Command>> listNestCmd = new List<Tuple<int, string, Command>>();
 
             for (int i = nCount - 1; i >= 0 && errMsg == null; i--)
             {
@@ -424,11 +424,11 @@ namespace PELTAVIK.COM.ArsenalDB.SQL
                 Command curCmd;
                 errMsg = recursiveHandleSelect(strSQL, out curCmd, i_nLevel + 1);
                 if (errMsg != null) break;
-                listIntCmdThird.Add(Tuple.Create(i, matches[i].Value,  curCmd));
+                listNestCmd.Add(Tuple.Create(i, matches[i].Value,  curCmd));
             }
             if (errMsg == null)
             {
-                foreach (Tuple<int, string, Command> tp in listIntCmdThird)
+                foreach (Tuple<int, string, Command> tp in listNestCmd)
                 {
                     string strCurTableName = string.Format(NESTTABLE_FORMAT, i_nLevel, tp.Item1);
                     dicNestCmd.Add(strCurTableName, tp.Item3);
